@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 
-using UT.CommonUtility;
-using UT.Diagnostics;
+using DRAVALIN.CommonUtility;
+using DRAVALIN.Diagnostics;
 
 namespace DRAVALIN.ThreadManage
 {
@@ -213,7 +213,7 @@ namespace DRAVALIN.ThreadManage
 
                 foreach( System.Diagnostics.ProcessThread thread in Process.GetCurrentProcess().Threads )
                 {
-                    if( threadId == thread.Id )
+                    if( ( null != thread ) && ( threadId == thread.Id ) )
                     {
                         if( IntPtr.Zero != afnValue )
                             thread.ProcessorAffinity    = afnValue;

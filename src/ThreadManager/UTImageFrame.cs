@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 
-using UT.CommonUtility;
-using UT.Diagnostics;
+using DRAVALIN.CommonUtility;
+using DRAVALIN.Diagnostics;
 
 namespace DRAVALIN.ThreadManage
 {
