@@ -276,7 +276,7 @@ namespace DRAVALIN.ThreadManage
                         _IsExec = m_DelegateOnAddBuffer( aRawData, aDataSize, aIsProcess, aTag, _Frame );
                     else
                     {
-                        _Frame.FillBuffer( aRawData, aDataSize );
+                        _IsExec = _Frame.FillBuffer( aRawData, aDataSize );
                         _Frame.IsProcess = aIsProcess;
                         _Frame.Tag = aTag;
                     }
@@ -418,6 +418,10 @@ namespace DRAVALIN.ThreadManage
                         else
                             m_DelegateOnPaint( aFrame, IntPtr.Zero );
                     }
+                    if( null != m_DelegateOnPaintToSharpDX )
+                        m_DelegateOnPaintToSharpDX( aFrame.GetBitmap );
+                    if( null != m_DelegateOnPaintToUTLibrary )
+                        m_DelegateOnPaintToUTLibrary( aFrame );
                 }
                 catch( Exception _Exception )
                 {
