@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using DRAVALIN.CommonUtility;
 using DRAVALIN.ThreadManage;
@@ -13,36 +14,92 @@ public class PaintTests
         public OpaqueControl() { SetStyle( ControlStyles.Opaque, true ); }
     }
 
-    [Fact]
-    public void StretchPaintColoursTheControl()
+    static readonly Color GREEN = Color.FromArgb( 0x20, 0xC0, 0x40 );
+
+    static void Pump()
     {
-        using( var form = new Form { ClientSize = new Size( 200, 150 ), StartPosition = FormStartPosition.Manual, Location = new Point( 10, 10 ) } )
+        for( int i = 0; i < 10; ++i ) { Application.DoEvents(); Thread.Sleep( 20 ); }
+    }
+
+    static Color ScreenColour( Control aControl, int aX, int aY )
+    {
+        using( var _Shot = new Bitmap( 1, 1 ) )
         {
-            var control = new OpaqueControl { Dock = DockStyle.Fill };
-            form.Controls.Add( control );
-            form.Show();
-            for( int i = 0; i < 20; ++i ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+            using( var _Graphics = Graphics.FromImage( _Shot ) )
+                _Graphics.CopyFromScreen( aControl.PointToScreen( new Point( aX, aY ) ), Point.Empty, new Size( 1, 1 ) );
+            return _Shot.GetPixel( 0, 0 );
+        }
+    }
 
-            var frame = new UTImageFrame();
-            Assert.True( frame.Initialize( 8, 6, 32, 32 ) );
-            var pixels = new int[ 8 * 6 ];
-            for( int i = 0; i < pixels.Length; ++i ) pixels[ i ] = unchecked( (int)0xFF20C040 );
-            var handle = GCHandle.Alloc( pixels, GCHandleType.Pinned );
-            frame.FillBuffer( handle.AddrOfPinnedObject(), (ulong)( pixels.Length * 4 ) );
-            handle.Free();
+    static void Clear( Control aControl )
+    {
+        using( var _Graphics = aControl.CreateGraphics() ) _Graphics.Clear( Color.Black );
+        Pump();
+        Assert.Equal( Color.Black.ToArgb(), ScreenColour( aControl, 100, 75 ).ToArgb() );
+    }
 
-            IntPtr hDC = Win32Warpper.GetDC( control.Handle );
-            frame.Paint( hDC, RENDERTYPE.STRETCH );
-            Win32Warpper.ReleaseDC( control.Handle, hDC );
-            for( int i = 0; i < 5; ++i ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+    static byte[] Filled( Color aColour, int aPixels )
+    {
+        var _Data = new byte[ aPixels * 4 ];
+        for( int i = 0; i < _Data.Length; i += 4 )
+            BitConverter.GetBytes( aColour.ToArgb() ).CopyTo( _Data, i );
+        return _Data;
+    }
 
-            Point p = control.PointToScreen( new Point( 100, 75 ) );
-            using( var shot = new Bitmap( 1, 1 ) )
+    [Fact]
+    public void FramesArePaintedIntoTheWindowControl()
+    {
+        using( var _Form = new Form { ClientSize = new Size( 200, 150 ), StartPosition = FormStartPosition.Manual, Location = new Point( 10, 10 ) } )
+        {
+            var _Control = new OpaqueControl { Dock = DockStyle.Fill };
+            _Form.Controls.Add( _Control );
+            _Form.Show();
+            Pump();
+            Clear( _Control );
+
+            var _Manager = new ThreadManager();
+            var _Painted = new ManualResetEventSlim();
+            IntPtr _PaintedDC = IntPtr.Zero;
+            _Manager.OnCreateFrame = ( int aWidth, int aHeight, int aBpp, int aPitch, ref UTImageFrame aFrame ) =>
+                { aFrame = new UTImageFrame(); aFrame.Initialize( aWidth, aHeight, aBpp, aPitch ); };
+            _Manager.OnPaint = ( aFrame, hDC ) => { _PaintedDC = hDC; aFrame.Paint( hDC, RENDERTYPE.STRETCH ); _Painted.Set(); };
+            _Manager.WindowControl = _Control;
+            try
             {
-                using( var g = Graphics.FromImage( shot ) ) g.CopyFromScreen( p, Point.Empty, new Size( 1, 1 ) );
-                Assert.Equal( Color.FromArgb( 0x20, 0xC0, 0x40 ).ToArgb(), shot.GetPixel( 0, 0 ).ToArgb() );
+                Assert.True( _Manager.Initialize( 8, 6, 32, 32, 2, 1 ) );
+                var _Data = GCHandle.Alloc( Filled( GREEN, 48 ), GCHandleType.Pinned );
+                _Manager.AddBuffer( _Data.AddrOfPinnedObject(), 192, "green" );
+                _Data.Free();
+                Assert.True( _Painted.Wait( 10000 ) );
+                Assert.NotEqual( IntPtr.Zero, _PaintedDC );
+                Pump();
+                Assert.Equal( GREEN.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
+
+                // The control's own Paint event repaints the last frame.
+                Clear( _Control );
+                _Painted.Reset();
+                _Control.Invalidate();
+                Pump();
+                Assert.True( _Painted.IsSet );
+                Assert.Equal( GREEN.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
             }
-            frame.Dispose();
+            finally
+            {
+                _Manager.Dispose();
+            }
+
+            // NONE draws the frame unscaled from the top-left.
+            Clear( _Control );
+            var _Frame = new UTImageFrame();
+            _Frame.Initialize( 20, 10, 32, 80 );
+            Marshal.Copy( Filled( GREEN, 200 ), 0, _Frame.ImagePtr, 800 );
+            IntPtr _DC = Win32Warpper.GetDC( _Control.Handle );
+            _Frame.Paint( _DC, RENDERTYPE.NONE );
+            Win32Warpper.ReleaseDC( _Control.Handle, _DC );
+            Pump();
+            Assert.Equal( GREEN.ToArgb(), ScreenColour( _Control, 10, 5 ).ToArgb() );
+            Assert.Equal( Color.Black.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
+            _Frame.Dispose();
         }
     }
 }
