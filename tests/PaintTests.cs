@@ -14,7 +14,7 @@ public class PaintTests
         public OpaqueControl() { SetStyle( ControlStyles.Opaque, true ); }
     }
 
-    static readonly Color GREEN = Color.FromArgb( 0x20, 0xC0, 0x40 );
+    static readonly Color GREEN = Color.FromArgb( 0x20, 0xC0, 0x40 ), RED = Color.FromArgb( 0xD0, 0x30, 0x10 );
 
     static void Pump()
     {
@@ -66,22 +66,27 @@ public class PaintTests
             _Manager.WindowControl = _Control;
             try
             {
-                Assert.True( _Manager.Initialize( 8, 6, 32, 32, 2, 1 ) );
-                var _Data = GCHandle.Alloc( Filled( GREEN, 48 ), GCHandleType.Pinned );
-                _Manager.AddBuffer( _Data.AddrOfPinnedObject(), 192, "green" );
-                _Data.Free();
-                Assert.True( _Painted.Wait( 10000 ) );
-                Assert.NotEqual( IntPtr.Zero, _PaintedDC );
-                Pump();
-                Assert.Equal( GREEN.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
+                // One frame in the queue: the second colour reuses the frame that painted the first.
+                Assert.True( _Manager.Initialize( 8, 6, 32, 32, 1, 1 ) );
+                foreach( Color _Colour in new[] { GREEN, RED } )
+                {
+                    _Painted.Reset();
+                    var _Data = GCHandle.Alloc( Filled( _Colour, 48 ), GCHandleType.Pinned );
+                    _Manager.AddBuffer( _Data.AddrOfPinnedObject(), 192, _Colour );
+                    _Data.Free();
+                    Assert.True( _Painted.Wait( 10000 ) );
+                    Assert.NotEqual( IntPtr.Zero, _PaintedDC );
+                    Pump();
+                    Assert.Equal( _Colour.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
 
-                // The control's own Paint event repaints the last frame.
-                Clear( _Control );
-                _Painted.Reset();
-                _Control.Invalidate();
-                Pump();
-                Assert.True( _Painted.IsSet );
-                Assert.Equal( GREEN.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
+                    // The control's own Paint event repaints the last frame.
+                    Clear( _Control );
+                    _Painted.Reset();
+                    _Control.Invalidate();
+                    Pump();
+                    Assert.True( _Painted.IsSet );
+                    Assert.Equal( _Colour.ToArgb(), ScreenColour( _Control, 100, 75 ).ToArgb() );
+                }
             }
             finally
             {

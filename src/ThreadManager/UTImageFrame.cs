@@ -317,9 +317,7 @@ namespace DRAVALIN.ThreadManage
                         Control             wndControl      = Control.FromHandle( wndHandle );
                         IntPtr              dcContext       = gdiContext.GetHdc();
 
-                        Graphics            memGraphic      = Graphics.FromImage( m_Bitmap );
-                        IntPtr              memDcContext    = memGraphic.GetHdc();
-                        IntPtr              hMemDC          = Win32Warpper.CreateCompatibleDC( memDcContext );
+                        IntPtr              hMemDC          = Win32Warpper.CreateCompatibleDC( dcContext );
                         IntPtr              hMemBitmap      = m_Bitmap.GetHbitmap();
 
                         Win32Warpper.SelectObject( hMemDC, hMemBitmap );
@@ -352,16 +350,6 @@ namespace DRAVALIN.ThreadManage
                             Win32Warpper.DeleteObject( hMemBitmap );
                         if( (IntPtr)0 != dcContext )
                             gdiContext.ReleaseHdc( dcContext );
-
-                        if( null != memGraphic )
-                        {
-                            if( (IntPtr)0 != memDcContext )
-                                memGraphic.ReleaseHdc( memDcContext );
-
-                            memGraphic.Dispose();
-                        }
-
-                        memGraphic = null;
                     }
                     catch( Exception ex )
                     {
