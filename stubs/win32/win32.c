@@ -127,7 +127,6 @@ int ReleaseDC( unsigned long aWindow, void *aHDC )
 
     if( NULL == _Entry )
         return 0;
-    GdipReleaseDC( _Entry->m_Graphics, _Entry->m_Graphics );
     GdipDeleteGraphics( _Entry->m_Graphics );
     free( _Entry );
     XFlush( m_Display );
