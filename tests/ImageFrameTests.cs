@@ -107,6 +107,9 @@ public class ImageFrameTests
             for( int i = 0; i < 6; ++i )
                 Assert.Equal( _Bitmap.GetPixel( i % 3, i / 3 ).ToArgb(), Marshal.ReadInt32( _Frame.ImagePtr, 4 * i ) );
         }
+        // A bitmap wider than the frame is not copied, and that is reported.
+        using( var _Wider = new Bitmap( 4, 2, PixelFormat.Format32bppArgb ) )
+            Assert.False( _Frame.FillBufferFromHBITMAP( _Wider.GetHbitmap(), 32 ) );
         _Frame.Dispose();
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using DRAVALIN.ThreadManage;
 using Xunit;
 
@@ -56,7 +57,11 @@ public class ThreadManagerTests
         var _Painted = new List<string>();
         string _Info = null;
         var _AllIdle = new ManualResetEventSlim();
-        _Manager.OnProcess = aFrame => { lock( _Processed ) _Processed[ aFrame.Tag ] = Bytes( aFrame ); };
+        _Manager.OnProcess = aFrame =>
+        {
+            lock( _Processed ) _Processed[ aFrame.Tag ] = Bytes( aFrame );
+            if( "c".Equals( aFrame.Tag ) ) throw new InvalidOperationException( "process failed" );
+        };
         _Manager.OnPaint = ( aFrame, hDC ) => { lock( _Painted ) _Painted.Add( "paint " + aFrame.Tag + " " + hDC ); };
         _Manager.OnPaintToSharpDX = aBitmap => { lock( _Painted ) _Painted.Add( "bitmap " + aBitmap.Width ); };
         _Manager.OnPaintToUTLibrary = aFrame => { lock( _Painted ) _Painted.Add( "frame " + aFrame.Tag ); };
@@ -66,11 +71,14 @@ public class ThreadManagerTests
             Assert.True( _Manager.Initialize( WIDTH, HEIGHT, 32, PITCH, 5, 2 ) );
             Add( _Manager, Filled( 10 ), "a" );
             Add( _Manager, Filled( 100 ), "b" );
+            // A frame whose processing fails is still painted and returned.
+            Add( _Manager, Filled( 50 ), "c" );
 
             Assert.True( _AllIdle.Wait( 10000 ), _Info );
             Assert.Equal( Filled( 10 ), _Processed[ "a" ] );
             Assert.Equal( Filled( 100 ), _Processed[ "b" ] );
-            Assert.Equal( new[] { "bitmap 4", "bitmap 4", "frame a", "frame b", "paint a 0", "paint b 0" }, _Painted.OrderBy( aLine => aLine ).ToArray() );
+            Assert.Equal( new[] { "bitmap 4", "bitmap 4", "bitmap 4", "frame a", "frame b", "frame c", "paint a 0", "paint b 0", "paint c 0" },
+                _Painted.OrderBy( aLine => aLine ).ToArray() );
         }
         finally
         {
@@ -145,27 +153,70 @@ public class ThreadManagerTests
         var _Manager = NewManager( new List<UTImageFrame>() );
         int _Given = 0;
         var _Release = new ManualResetEventSlim();
-        var _Painted = new ManualResetEventSlim();
-        _Manager.OnAddBuffer = ( aRawData, aDataSize, aIsProcess, aTag, aFrame ) => { _Given++; return true; };
+        var _Painted = new List<object>();
+        var _AllPainted = new CountdownEvent( 3 );
+        _Manager.OnAddBuffer = ( aRawData, aDataSize, aIsProcess, aTag, aFrame ) => { _Given++; aFrame.Tag = aTag; return true; };
         _Manager.OnProcess = aFrame => _Release.Wait( 10000 );
-        _Manager.OnPaint = ( aFrame, hDC ) => _Painted.Set();
+        _Manager.OnPaint = ( aFrame, hDC ) => { _Painted.Add( aFrame.Tag ); _AllPainted.Signal(); };
         try
         {
-            Assert.True( _Manager.Initialize( WIDTH, HEIGHT, 32, PITCH, 1, 1 ) );
+            // Three frames for one thread: the two that wait for it are processed after the first.
+            Assert.True( _Manager.Initialize( WIDTH, HEIGHT, 32, PITCH, 3, 1 ) );
             _Manager.AddBuffer( IntPtr.Zero, SIZE, "zero pointer" );
             Add( _Manager, Filled( 1 ), "zero size", null, 0 );
             Assert.Equal( 0, _Given );
 
             Add( _Manager, Filled( 1 ), "held" );
-            Add( _Manager, Filled( 2 ), "dropped" );
-            Assert.Equal( 1, _Given );
+            Add( _Manager, Filled( 2 ), "waits" );
+            Add( _Manager, Filled( 3 ), "waits too" );
+            Add( _Manager, Filled( 4 ), "dropped" );
+            Assert.Equal( 3, _Given );
 
             _Release.Set();
-            Assert.True( _Painted.Wait( 10000 ) );
+            Assert.True( _AllPainted.Wait( 10000 ) );
+            Assert.Equal( new object[] { "held", "waits", "waits too" }, _Painted.ToArray() );
         }
         finally
         {
             _Release.Set();
+            _Manager.Dispose();
+        }
+    }
+
+    [Fact]
+    public void CallbacksRunWithoutHoldingTheQueues()
+    {
+        var _Manager = NewManager( new List<UTImageFrame>() );
+        var _Painting = new ManualResetEventSlim();
+        var _ThirdProcessed = new ManualResetEventSlim();
+        var _InfoShown = new ManualResetEventSlim();
+        bool _PaintWaited = false, _InfoWaited = false;
+        // The first paint and the first info wait for other threads, as callbacks that marshal to a busy thread do.
+        _Manager.OnProcess = aFrame => { if( "c".Equals( aFrame.Tag ) ) _ThirdProcessed.Set(); };
+        _Manager.OnPaint = ( aFrame, hDC ) =>
+        {
+            if( "a".Equals( aFrame.Tag ) ) { _Painting.Set(); _PaintWaited = _ThirdProcessed.Wait( 5000 ); }
+        };
+        _Manager.OnShowInfo = aInfo =>
+        {
+            if( !_InfoShown.IsSet ) _InfoWaited = Task.Run( () => Add( _Manager, Filled( 4 ), "d" ) ).Wait( 5000 );
+            _InfoShown.Set();
+        };
+        try
+        {
+            Assert.True( _Manager.Initialize( WIDTH, HEIGHT, 32, PITCH, 3, 1 ) );
+            Add( _Manager, Filled( 1 ), "a" );
+            Assert.True( _Painting.Wait( 10000 ) );
+            // While "a" is painted, the one thread processes "b" and hands it on, then "c".
+            Add( _Manager, Filled( 2 ), "b" );
+            Add( _Manager, Filled( 3 ), "c" );
+
+            Assert.True( _InfoShown.Wait( 20000 ) );
+            Assert.True( _PaintWaited );
+            Assert.True( _InfoWaited );
+        }
+        finally
+        {
             _Manager.Dispose();
         }
     }

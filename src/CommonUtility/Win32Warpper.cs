@@ -36,6 +36,9 @@ namespace DRAVALIN.CommonUtility
         public static extern IntPtr CreateCompatibleDC( IntPtr aHDC );
 
         [DllImport( "gdi32.dll" )]
+        public static extern bool DeleteDC( IntPtr aHDC );
+
+        [DllImport( "gdi32.dll" )]
         public static extern IntPtr SelectObject( IntPtr aHDC, IntPtr aObject );
 
         [DllImport( "gdi32.dll" )]

@@ -210,6 +210,7 @@ namespace DRAVALIN.ThreadManage
                                 srcBuffer = bmpData.Scan0;
                                 Win32Warpper.CopyMemory( m_ImageData, srcBuffer, aDataSize );
                             }
+                            valResult   = 1;
                         }
                     }
                     catch( System.Exception ex )
@@ -224,8 +225,7 @@ namespace DRAVALIN.ThreadManage
                 }
 
                 bmpData   = null;
-
-                bResult = true;
+                srcBitmap.Dispose();
             }
 
             return bResult;
@@ -320,7 +320,7 @@ namespace DRAVALIN.ThreadManage
                         IntPtr              hMemDC          = Win32Warpper.CreateCompatibleDC( dcContext );
                         IntPtr              hMemBitmap      = m_Bitmap.GetHbitmap();
 
-                        Win32Warpper.SelectObject( hMemDC, hMemBitmap );
+                        IntPtr              hOldBitmap      = Win32Warpper.SelectObject( hMemDC, hMemBitmap );
 
                         switch( aType )
                         {
@@ -345,7 +345,10 @@ namespace DRAVALIN.ThreadManage
                         }
 
                         if( (IntPtr)0 != hMemDC )
-                            Win32Warpper.DeleteObject( hMemDC );
+                        {
+                            Win32Warpper.SelectObject( hMemDC, hOldBitmap );
+                            Win32Warpper.DeleteDC( hMemDC );
+                        }
                         if( (IntPtr)0 != hMemBitmap )
                             Win32Warpper.DeleteObject( hMemBitmap );
                         if( (IntPtr)0 != dcContext )

@@ -162,15 +162,21 @@ void *SelectObject( void *aHDC, void *aObject )
     return _Previous;
 }
 
+int DeleteDC( void *aHDC )
+{
+    DcEntry *_Entry = FindDc( aHDC, 1 );
+
+    if( NULL == _Entry )
+        return 0;
+    free( _Entry );
+    return 1;
+}
+
+/* A DC is no GDI object: DeleteObject refuses it, as Windows does, and DeleteDC frees it. */
 int DeleteObject( void *aObject )
 {
-    DcEntry *_Entry = FindDc( aObject, 1 );
-
-    if( NULL != _Entry )
-    {
-        free( _Entry );
-        return 1;
-    }
+    if( NULL != FindDc( aObject, 0 ) )
+        return 0;
     return 0 == GdipDisposeImage( aObject );
 }
 

@@ -97,11 +97,18 @@ namespace DRAVALIN.ThreadManage
                 {
                     if( !m_IsTerminate && ( null != m_FrameQueue ) )
                     {
-                        Monitor.Enter( m_FrameQueue );
                         _Frame = null;
                         try
                         {
-                            _Frame = m_FrameQueue.Dequeue();
+                            Monitor.Enter( m_FrameQueue );
+                            try
+                            {
+                                _Frame = m_FrameQueue.Dequeue();
+                            }
+                            finally
+                            {
+                                Monitor.Exit( m_FrameQueue );
+                            }
                             if( ( null != _Frame ) && ( null != m_DelegateOnPaint ) )
                             {
                                 m_DelegateOnPaint( _Frame );
@@ -115,6 +122,7 @@ namespace DRAVALIN.ThreadManage
                         if( ( null != m_Manager ) && ( null != _Frame ) )
                             m_Manager.RollBack( _Frame );
 
+                        Monitor.Enter( m_FrameQueue );
                         if( 0 < m_FrameQueue.Count )
                             m_WaitHandle.Set();
 

@@ -175,7 +175,7 @@ namespace DRAVALIN.ThreadManage
                 }
 
                 if( null == m_Event )
-                    m_Event = new Semaphore( 0, _ThreadCount );
+                    m_Event = new Semaphore( 0, int.MaxValue );
 
                 if( null != m_ProcessThreadArray )
                 {
@@ -317,8 +317,8 @@ namespace DRAVALIN.ThreadManage
             {
                 Monitor.Enter( m_FrameQueue );
                 m_FrameQueue.Enqueue( aFrame );
-                ShowInfo();
                 Monitor.Exit( m_FrameQueue );
+                ShowInfo();
             }
         }
         #endregion
@@ -362,7 +362,13 @@ namespace DRAVALIN.ThreadManage
                     Monitor.Enter( aFrame );
                     if( null != m_DelegateOnProcess )
                         m_DelegateOnProcess( aFrame );
-
+                }
+                catch( Exception _Exception )
+                {
+                    UtLogHandler.Instance().HandleLog( LOG_TYPE.LOG_ERROR, _Exception, "Error" );
+                }
+                finally
+                {
                     if( null != aFrame )
                     {
                         if( null != m_DisplayThread )
@@ -375,10 +381,6 @@ namespace DRAVALIN.ThreadManage
                         }
                     }
                     Monitor.Exit( aFrame );
-                }
-                catch( Exception _Exception )
-                {
-                    UtLogHandler.Instance().HandleLog( LOG_TYPE.LOG_ERROR, _Exception, "Error" );
                 }
             }
         }
