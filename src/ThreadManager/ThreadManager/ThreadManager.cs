@@ -63,13 +63,13 @@ namespace DRAVALIN.ThreadManage
         {
             if( null != m_ProcessThreadArray )
             {
-                foreach( ProcessThread _Thread_ in m_ProcessThreadArray )
+                foreach( ProcessThread _Thread in m_ProcessThreadArray )
                 {
-                    if( null != _Thread_ )
+                    if( null != _Thread )
                     {
-                        _Thread_.OnGetBuffer = null;
-                        _Thread_.OnProcess = null;
-                        _Thread_.Dispose();
+                        _Thread.OnGetBuffer = null;
+                        _Thread.OnProcess = null;
+                        _Thread.Dispose();
                     }
                 }
                 Array.Clear( m_ProcessThreadArray, 0, m_ProcessThreadArray.Length );
