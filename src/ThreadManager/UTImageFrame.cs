@@ -72,7 +72,7 @@ namespace DRAVALIN.ThreadManage
             m_IsProcess   = false;
             if( IntPtr.Zero != m_ImageData )
             {
-                Win32Warpper.VirtualFree( m_ImageData, (UIntPtr)0, FreeType.Release );
+                Win32Warpper.VirtualFree( m_ImageData, UIntPtr.Zero, FreeType.Release );
                 m_ImageData   = IntPtr.Zero;
             }
             if( null != m_Bitmap )
@@ -125,7 +125,7 @@ namespace DRAVALIN.ThreadManage
                 // 이미지 버퍼를 생성한다.
                 if( IntPtr.Zero != m_ImageData )
                 {
-                    Win32Warpper.VirtualFree( m_ImageData, (UIntPtr)0, FreeType.Release );
+                    Win32Warpper.VirtualFree( m_ImageData, UIntPtr.Zero, FreeType.Release );
                     m_ImageData   = IntPtr.Zero;
                     m_Bitmap.Dispose();
                     m_Bitmap      = null;
@@ -133,7 +133,7 @@ namespace DRAVALIN.ThreadManage
 
                 if( IntPtr.Zero == m_ImageData )
                 {
-                    m_ImageData   = Win32Warpper.VirtualAlloc( (IntPtr)0, (UIntPtr)bufferSize, 
+                    m_ImageData   = Win32Warpper.VirtualAlloc( IntPtr.Zero, (UIntPtr)bufferSize, 
                                                             AllocationType.Commit | AllocationType.Reserve | AllocationType.TopDown, 
                                                             MemoryProtection.ReadWrite );
                 }
@@ -344,14 +344,14 @@ namespace DRAVALIN.ThreadManage
                                 break;
                         }
 
-                        if( (IntPtr)0 != hMemDC )
+                        if( IntPtr.Zero != hMemDC )
                         {
                             Win32Warpper.SelectObject( hMemDC, hOldBitmap );
                             Win32Warpper.DeleteDC( hMemDC );
                         }
-                        if( (IntPtr)0 != hMemBitmap )
+                        if( IntPtr.Zero != hMemBitmap )
                             Win32Warpper.DeleteObject( hMemBitmap );
-                        if( (IntPtr)0 != dcContext )
+                        if( IntPtr.Zero != dcContext )
                             gdiContext.ReleaseHdc( dcContext );
                     }
                     catch( Exception ex )
