@@ -188,7 +188,6 @@ namespace DRAVALIN.ThreadManage
                     try
                     {
                         ulong           rowBytes    = (ulong)Math.Abs( bmpData.Stride );
-                        ulong           imgSize     = rowBytes * (ulong)bmpData.Height;
 
                         IntPtr          srcBuffer   = IntPtr.Zero;
                         IntPtr          dstBuffer   = IntPtr.Zero;
@@ -247,8 +246,8 @@ namespace DRAVALIN.ThreadManage
                         // Raw Data 가 Bottom-Up 일 경우 Top-Down 으로 변경한다.
                         for( int i = 0; i < m_Height; ++i )
                         {
-                            srcBuffer   = (IntPtr)((long)aRawData - (Int64)(m_RowPitch * i));
-                            dstBuffer   = (IntPtr)((long)m_ImageData + (Int64)(m_RowPitch * i));
+                            srcBuffer   = (IntPtr)((long)aRawData - m_RowPitch * i);
+                            dstBuffer   = (IntPtr)((long)m_ImageData + m_RowPitch * i);
                             Win32Warpper.CopyMemory( dstBuffer, srcBuffer, (ulong)m_RowPitch );
                         }
                     }
